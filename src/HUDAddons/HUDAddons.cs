@@ -5,7 +5,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.UI;
 using MuckModsShared;
 
 namespace HUDAddons

@@ -88,7 +88,7 @@ namespace HUDAddons
             float w = pad * 2f + pingW + (showFps ? fpsW + divider * 2f + 1f : 0f) + 6f * s;
 
             var rect = new Rect(14f * s, 14f * s, w, h);
-            Ob.Panel9(rect, Ob.Chamfer(Ob.PanelSoft), 9);
+            Ob.Panel9(rect, Ob.Chamfer(Ob.PanelSoft, 7), 9);
 
             // Live-ping status diamond.
             float dia = 6f * s;

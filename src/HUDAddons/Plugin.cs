@@ -230,6 +230,6 @@ namespace HUDAddons
             MuckModsShared.KeybindHub.Draw();
         }
 
-        private void OnDestroy() => _harmony?.UnpatchSelf();
+        private void OnDestroy() => _harmony?.UnpatchAll(PluginGuid);
     }
 }
