@@ -75,8 +75,9 @@ internal static class WaypointManager
             ListOpen = false;
             return;
         }
-        // A text field has the keyboard, so the keys are typing a name, not acting.
-        if (GUIUtility.keyboardControl != 0)
+        // A text field in an open window has the keyboard, so the keys are typing, not acting. A
+        // closed window's field (the keybinds search) may still hold it; that does not count.
+        if (GUIUtility.keyboardControl != 0 && (ListOpen || SettingsWindow.IsOpen))
             return;
 
         KeyCode list = Plugin.WaypointListKey.Value;

@@ -21,7 +21,6 @@ public static class Time
         time += deltaTime;
         frameCount++;
     }
-    internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0f; timeScale = 1f; frameCount = 0; }
 }
 
 public static class Screen
@@ -150,7 +149,7 @@ public static class Engine
     }
 
     // For tests: destroys every GameObject (OnDestroy runs; components and children go with them) and every
-    // ScriptableObject, and puts input, time, cursor, screen and records back. Textures, fonts, sprites and
+    // ScriptableObject, and puts input, cursor, screen and records back (time runs on, as in one game process). Textures, fonts, sprites and
     // clips live on, as assets the plug-in caches would.
     public static void Reset()
     {
@@ -167,10 +166,10 @@ public static class Engine
         Input.mousePosition = Vector3.zero;
         _scroll = 0f;
         _mouse = Vector2.zero;
-        Time.Reset();
         Cursor.visible = true;
         Cursor.lockState = CursorLockMode.None;
         Screen.SetResolution(1920, 1080, true);
+        IMGUI.Reset();
     }
 }
 

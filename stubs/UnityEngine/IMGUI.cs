@@ -28,14 +28,6 @@ public sealed class Event
     public Vector2 delta { get; set; }
     public int button { get; set; }
     public bool isMouse => type is EventType.MouseDown or EventType.MouseUp or EventType.MouseMove or EventType.MouseDrag;
-    public bool isKey => type is EventType.KeyDown or EventType.KeyUp;
-
-    public Event() { }
-    public Event(Event other)
-    {
-        type = other.type; keyCode = other.keyCode; character = other.character;
-        mousePosition = other.mousePosition; delta = other.delta; button = other.button;
-    }
 
     // As in Unity, Layout and Repaint can't be used up.
     public void Use()
@@ -49,11 +41,8 @@ public class GUIContent
     public static readonly GUIContent none = new("");
     public string text = "";
     public Texture image;
-    public string tooltip = "";
     public GUIContent() { }
     public GUIContent(string text) { this.text = text; }
-    public GUIContent(Texture image) { this.image = image; }
-    public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
 }
 
 public class GUIStyleState
@@ -76,7 +65,7 @@ public sealed class GUIStyle
     public TextClipping clipping;
     public RectOffset padding = new(), margin = new(), border = new(), overflow = new();
     public float fixedWidth, fixedHeight;
-    public bool stretchWidth = true, stretchHeight, wordWrap, richText = true;
+    public bool stretchWidth = true, stretchHeight, wordWrap;
 
     public GUIStyle() { }
 
@@ -90,7 +79,7 @@ public sealed class GUIStyle
         alignment = other.alignment; clipping = other.clipping;
         padding = Copy(other.padding); margin = Copy(other.margin); border = Copy(other.border); overflow = Copy(other.overflow);
         fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
-        stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight; wordWrap = other.wordWrap; richText = other.richText;
+        stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight; wordWrap = other.wordWrap;
     }
 
     static GUIStyleState Copy(GUIStyleState s) => new() { background = s?.background, textColor = s?.textColor ?? Color.black };
@@ -113,7 +102,7 @@ public sealed class GUIStyle
     {
         if (fixedHeight > 0) return fixedHeight;
         string text = content?.text ?? "";
-        int lines = 0, per = Math.Max(1, (int)((width - padding.horizontal) / (Size * 0.55f)));
+        int lines = 0, per = Math.Max(1, (int)((width - padding.horizontal + 0.01f) / (Size * 0.55f)));
         foreach (string para in text.Split('\n'))
         {
             if (!wordWrap) { lines++; continue; }
@@ -143,9 +132,8 @@ public sealed class GUISkin
 {
     public Font font;
     public GUIStyle box = S("box", 4, 4), label = S("label", 2, 4), button = S("button", 6, 4),
-        textField = S("textfield", 3, 4), window = S("window", 8, 0), scrollView = S("scrollview", 0, 0),
-        horizontalScrollbar = S("horizontalscrollbar", 0, 0), verticalScrollbar = S("verticalscrollbar", 0, 0),
-        horizontalSlider = S("horizontalslider", 0, 4), horizontalSliderThumb = S("horizontalsliderthumb", 0, 0);
+        textField = S("textfield", 3, 4), window = S("window", 8, 0),
+        horizontalScrollbar = S("horizontalscrollbar", 0, 0), verticalScrollbar = S("verticalscrollbar", 0, 0);
 
     static GUIStyle S(string name, int pad, int mar) => new()
     {
@@ -216,9 +204,6 @@ public static class GUI
 
     public static string TextField(Rect position, string text) => IMGUI.Field(position, text, 0, skin.textField);
     public static string TextField(Rect position, string text, int maxLength, GUIStyle style) => IMGUI.Field(position, text, maxLength, style);
-
-    public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb) =>
-        IMGUI.Slider(position, value, leftValue, rightValue, slider, thumb);
 
     public static void DrawTexture(Rect position, Texture image)
     {
@@ -335,8 +320,6 @@ public static class GUILayout
         return IMGUI.Field(IMGUI.Layout(new GUIContent(text ?? ""), style, options, stretch: true), text, maxLength, style);
     }
 
-    public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) =>
-        HorizontalSlider(value, leftValue, rightValue, GUI.skin.horizontalSlider, GUI.skin.horizontalSliderThumb, options);
     public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options)
     {
         slider ??= GUIStyle.none;
@@ -464,6 +447,16 @@ internal static class IMGUI
         else tails.Remove(g.key);
     }
 
+    // For Engine.Reset: no focus, no hot control, nothing remembered from earlier events.
+    internal static void Reset()
+    {
+        GUIUtility.hotControl = GUIUtility.keyboardControl = 0;
+        previous.Clear();
+        views.Clear();
+        tails.Clear();
+        Fresh();
+    }
+
     internal static void EndEvent()
     {
         if (kind == EventType.Repaint) previous = new(order);
@@ -538,7 +531,8 @@ internal static class IMGUI
     }
 
     // A control's rect: Width/Height options, else fixed sizes, else the content's size (or nw x nh when
-    // there is no content). ExpandWidth (or stretch, for fields and sliders) takes the width available.
+    // there is no content). ExpandWidth (or stretch, for fields and sliders) takes the width available;
+    // word-wrapped text wraps to it. Both count as growing children (see G).
     internal static Rect Layout(GUIContent c, GUIStyle s, GUILayoutOption[] options, float nw = 0f, float nh = 0f, bool stretch = false)
     {
         s ??= GUIStyle.none;
@@ -548,12 +542,12 @@ internal static class IMGUI
         float aw = Math.Max(0f, Avail(g) - m.horizontal);
         Vector2 n = c != null ? s.CalcSize(c) : new Vector2(nw, nh);
         bool wrap = c != null && s.wordWrap;
-        bool wide = o.w < 0 && (o.ew == 1 || (stretch && o.ew != 0 && s.fixedWidth <= 0));
-        float w = o.w >= 0 ? o.w : wide ? aw : wrap && s.fixedWidth <= 0 ? Math.Min(n.x, aw) : n.x;
+        bool fill = o.w < 0 && s.fixedWidth <= 0 && (o.ew == 1 || (stretch && o.ew != 0));
+        float w = o.w >= 0 ? o.w : fill ? aw : wrap && s.fixedWidth <= 0 ? Math.Min(n.x, aw) : n.x;
         w = Math.Max(w, o.minW);
         float h = o.h >= 0 ? o.h : wrap ? s.CalcHeight(c, w) : n.y;
         if (o.eh == 1 && g.h) h = Math.Max(h, g.eh - m.vertical);
-        return Next(w, Math.Max(h, o.minH), m, wide);
+        return Next(w, Math.Max(h, o.minH), m, fill || (wrap && o.w < 0 && s.fixedWidth <= 0));
     }
 
     internal static G Begin(bool horizontal, GUIStyle s, GUILayoutOption[] options)
