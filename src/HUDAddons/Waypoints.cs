@@ -310,11 +310,6 @@ internal static class WaypointSync
     public const int Channel = 0x4857;
     private const byte Version = 1;
     private static readonly byte[] Magic = { (byte)'H', (byte)'W', (byte)'P' };
-    /// <summary>
-    /// 64 waypoints with full names fit well under this.
-    /// </summary>
-    private const int MaxPacket = 20000;
-    private const int MaxPerTick = 32;
 
     /// <summary>
     /// Teammates' platform ids seen on the last tick; one who drops out takes their set along.
@@ -330,7 +325,6 @@ internal static class WaypointSync
     /// </summary>
     private static readonly Dictionary<ulong, string> PacketNames = new();
     private static bool _dirty;
-    private static bool _warned;
 
     public static void MarkDirty() => _dirty = true;
 
@@ -342,35 +336,15 @@ internal static class WaypointSync
         _dirty = false;
     }
 
-    public static ulong MyId()
-    {
-        try { return SteamUser.GetSteamID().m_SteamID; }
-        catch (Exception) { return 0; }
-    }
+    public static ulong MyId() => SteamUser.GetSteamID().m_SteamID;
 
-    public static string MyName()
-    {
-        try { return SteamFriends.GetPersonaName() ?? "You"; }
-        catch (Exception) { return "You"; }
-    }
+    public static string MyName() => SteamFriends.GetPersonaName() ?? "You";
 
     public static void Tick()
     {
-        // A platform that is not up must not stop the rest of the frame.
-        try
-        {
-            TrackRoster();
-            Receive();
-            Flush();
-        }
-        catch (Exception e)
-        {
-            if (!_warned)
-            {
-                _warned = true;
-                Plugin.LogSource?.LogWarning("Waypoint sync: " + e.Message);
-            }
-        }
+        TrackRoster();
+        Receive();
+        Flush();
     }
 
     private static void TrackRoster()
@@ -417,16 +391,14 @@ internal static class WaypointSync
     private static void Receive()
     {
         ulong me = MyId();
-        // Bounded, so a mailbox that never empties cannot hold the frame.
-        for (int n = 0; n < MaxPerTick && SteamNetworking.IsP2PPacketAvailable(out uint size, Channel); n++)
+        while (SteamNetworking.IsP2PPacketAvailable(out uint size, Channel))
         {
-            // The packet is read whole even when too big, so it leaves the queue.
-            var buffer = new byte[Math.Min(Math.Max(size, 1u), 1u << 20)];
-            if (!SteamNetworking.ReadP2PPacket(buffer, (uint)buffer.Length, out uint got, out CSteamID from, Channel))
+            var buffer = new byte[size];
+            if (!SteamNetworking.ReadP2PPacket(buffer, size, out uint got, out CSteamID from, Channel))
                 break;
             ulong id = from.m_SteamID;
-            if (id == 0 || id == me || got > MaxPacket) continue;
-            if (TryDecode(buffer, (int)Math.Min(got, (uint)buffer.Length), out string name, out List<Waypoint> set))
+            if (id == 0 || id == me) continue;
+            if (TryDecode(buffer, (int)got, out string name, out List<Waypoint> set))
                 Apply(id, name, set);
         }
     }
@@ -517,7 +489,6 @@ internal static class WaypointSync
             for (int i = 0; i < count; i++)
             {
                 var p = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
-                if (!float.IsFinite(p.x) || !float.IsFinite(p.y) || !float.IsFinite(p.z)) return false;
                 string text = ReadText(r);
                 if (text.Length > WaypointManager.MaxName) text = text.Substring(0, WaypointManager.MaxName);
                 list.Add(new Waypoint { Position = p, Name = text });
