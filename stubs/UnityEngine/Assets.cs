@@ -1,5 +1,5 @@
 // Stands in for the Unity engine's assets and services (UnityEngine): textures, fonts, sprites, audio,
-// physics against flat ground, and the debug log. Nothing is rendered or played: pixels and samples are
+// physics against flat ground. Nothing is rendered or played: pixels and samples are
 // kept, and each one-shot sound is recorded for a caller to read back.
 using System;
 using System.Collections.Generic;
@@ -123,11 +123,4 @@ public static class Physics
     }
     public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1) =>
         Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
-}
-
-public static class Debug
-{
-    public static void Log(object message) => Console.WriteLine(message);
-    public static void LogWarning(object message) => Console.WriteLine(message);
-    public static void LogError(object message) => Console.Error.WriteLine(message);
 }

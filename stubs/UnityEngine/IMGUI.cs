@@ -177,7 +177,6 @@ public static class GUI
     public static Color backgroundColor { get; set; } = Color.white;
     public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
     public static bool enabled { get; set; } = true;
-    public static int depth { get; set; }
 
     public static void Label(Rect position, string text) => Label(position, new GUIContent(text), skin.label);
     public static void Label(Rect position, string text, GUIStyle style) => Label(position, new GUIContent(text), style);
@@ -189,21 +188,9 @@ public static class GUI
         IMGUI.Rec("label", content?.text ?? "", position, null, IMGUI.Ink(style.normal));
     }
 
-    public static void Box(Rect position, string text) => Box(position, text, skin.box);
-    public static void Box(Rect position, string text, GUIStyle style)
-    {
-        if (Event.current?.type != EventType.Repaint) return;
-        style ??= GUIStyle.none;
-        IMGUI.DrawStyle(position, style, false, false, false);
-        if (!string.IsNullOrEmpty(text)) IMGUI.Rec("label", text, position, null, IMGUI.Ink(style.normal));
-    }
-
     public static bool Button(Rect position, string text) => IMGUI.Button(position, new GUIContent(text), skin.button);
     public static bool Button(Rect position, string text, GUIStyle style) => IMGUI.Button(position, new GUIContent(text), style);
     public static bool Button(Rect position, GUIContent content, GUIStyle style) => IMGUI.Button(position, content, style);
-
-    public static string TextField(Rect position, string text) => IMGUI.Field(position, text, 0, skin.textField);
-    public static string TextField(Rect position, string text, int maxLength, GUIStyle style) => IMGUI.Field(position, text, maxLength, style);
 
     public static void DrawTexture(Rect position, Texture image)
     {
@@ -292,8 +279,6 @@ public static class GUILayout
 {
     public static GUILayoutOption Width(float width) => new(0, width);
     public static GUILayoutOption Height(float height) => new(1, height);
-    public static GUILayoutOption MinWidth(float minWidth) => new(2, minWidth);
-    public static GUILayoutOption MinHeight(float minHeight) => new(3, minHeight);
     public static GUILayoutOption ExpandWidth(bool expand) => new(4, expand ? 1 : 0);
     public static GUILayoutOption ExpandHeight(bool expand) => new(5, expand ? 1 : 0);
 
