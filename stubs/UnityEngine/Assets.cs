@@ -37,7 +37,6 @@ public sealed class Texture2D : Texture
         if (colors.Length != _pixels.Length) throw new ArgumentException("Array size must be at least width*height");
         colors.CopyTo(_pixels, 0);
     }
-    public Color[] GetPixels() => (Color[])_pixels.Clone();
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 }
 
@@ -98,7 +97,6 @@ public struct Ray
     public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
     public Vector3 origin { get; set; }
     public Vector3 direction { get => _direction; set => _direction = value.normalized; }
-    public Vector3 GetPoint(float distance) => origin + _direction * distance;
 }
 
 public struct RaycastHit

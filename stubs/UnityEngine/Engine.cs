@@ -40,16 +40,12 @@ public static class Cursor
 
 public static class Input
 {
-    internal static readonly HashSet<KeyCode> down = new(), up = new();
+    internal static readonly HashSet<KeyCode> down = new();
     public static Vector3 mousePosition { get; internal set; }   // screen pixels from the bottom-left
     public static Vector2 mouseScrollDelta { get; internal set; }
-    // Keys pressed through the stand-in are taps: held for the frame they go down in, up on the next.
+    // Keys pressed through the stand-in are taps: down for the frame they go down in.
     public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-    public static bool GetKey(KeyCode key) => down.Contains(key);
-    public static bool GetKeyUp(KeyCode key) => up.Contains(key);
     public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-    public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-    public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 }
 
 /// <summary>Stand-in only: one thing the last Repaint drew.</summary>
@@ -67,7 +63,7 @@ public sealed class DrawCall
 public static class Engine
 {
     static readonly List<Event> Queued = new();
-    static readonly HashSet<KeyCode> Pressed = new(), LastDown = new();
+    static readonly HashSet<KeyCode> Pressed = new();
     static readonly List<DrawCall> DrawnList = new();
     static float _scroll;
     static Vector2 _mouse;   // GUI coordinates, top-left origin
@@ -104,7 +100,6 @@ public static class Engine
     public static void Frame(float deltaTime = 1f / 60f)
     {
         Time.Advance(deltaTime);
-        Input.up.UnionWith(LastDown);
         Input.down.UnionWith(Pressed);
         Input.mouseScrollDelta = new Vector2(0f, _scroll);
         Input.mousePosition = new Vector3(_mouse.x, Screen.height - _mouse.y, 0f);
@@ -127,10 +122,7 @@ public static class Engine
         Gui(new Event { type = EventType.Repaint, mousePosition = _mouse });
 
         Object.FlushDestroyed();
-        LastDown.Clear();
-        LastDown.UnionWith(Input.down);
         Input.down.Clear();
-        Input.up.Clear();
         Input.mouseScrollDelta = Vector2.zero;
     }
 
@@ -158,10 +150,8 @@ public static class Engine
         Object.FlushDestroyed(forget: true);
         Queued.Clear();
         Pressed.Clear();
-        LastDown.Clear();
         DrawnList.Clear();
         Input.down.Clear();
-        Input.up.Clear();
         Input.mouseScrollDelta = Vector2.zero;
         Input.mousePosition = Vector3.zero;
         _scroll = 0f;

@@ -496,7 +496,7 @@ internal static class IMGUI
         return last = r;
     }
 
-    struct Opts { public float w, h, minW, minH; public int ew, eh; }
+    struct Opts { public float w, h; public int ew, eh; }
 
     static Opts Parse(GUILayoutOption[] options)
     {
@@ -507,8 +507,6 @@ internal static class IMGUI
                 {
                     case 0: o.w = x.v; break;
                     case 1: o.h = x.v; break;
-                    case 2: o.minW = x.v; break;
-                    case 3: o.minH = x.v; break;
                     case 4: o.ew = (int)x.v; break;
                     case 5: o.eh = (int)x.v; break;
                 }
@@ -529,10 +527,9 @@ internal static class IMGUI
         bool wrap = c != null && s.wordWrap;
         bool fill = o.w < 0 && s.fixedWidth <= 0 && (o.ew == 1 || (stretch && o.ew != 0));
         float w = o.w >= 0 ? o.w : fill ? aw : wrap && s.fixedWidth <= 0 ? Math.Min(n.x, aw) : n.x;
-        w = Math.Max(w, o.minW);
         float h = o.h >= 0 ? o.h : wrap ? s.CalcHeight(c, w) : n.y;
         if (o.eh == 1 && g.h) h = Math.Max(h, g.eh - m.vertical);
-        return Next(w, Math.Max(h, o.minH), m, fill || (wrap && o.w < 0 && s.fixedWidth <= 0));
+        return Next(w, h, m, fill || (wrap && o.w < 0 && s.fixedWidth <= 0));
     }
 
     internal static G Begin(bool horizontal, GUIStyle s, GUILayoutOption[] options)

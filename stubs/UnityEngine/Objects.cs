@@ -28,12 +28,10 @@ public class Object
         set { if (this is Component c && c.gameObject is not null) c.gameObject._name = value; else _name = value; }
     }
     public HideFlags hideFlags { get; set; }
-    public int GetInstanceID() => _id;
 
     // Unity destroys at the end of the frame (Engine.Frame flushes); DestroyImmediate does it now.
     public static void Destroy(Object obj, float t = 0f) { if (obj) Doomed.Add((obj, Time.time + t)); }
     public static void DestroyImmediate(Object obj) { if (obj) obj.Kill(); }
-    public static void DontDestroyOnLoad(Object target) { }
     internal static void FlushDestroyed(bool forget = false)
     {
         Predicate<(Object Obj, float At)> due = d => forget || d.At <= Time.time;
@@ -85,7 +83,6 @@ public sealed class GameObject : Object
     public GameObject gameObject => this;
     public string tag { get; set; } = "Untagged";
     public bool CompareTag(string t) => tag == t;
-    public bool activeSelf => _active;
     public bool activeInHierarchy => _active && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
     public void SetActive(bool value)
     {
@@ -242,12 +239,9 @@ public class Transform : Component, IEnumerable
         parentRef = p;
         p?.children.Add(this);
     }
-    public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
     public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();   // a snapshot: callers may destroy or add
     public Vector3 TransformPoint(Vector3 p) => position + rotation * p;
     public Vector3 InverseTransformPoint(Vector3 p) => Quaternion.Inverse(rotation) * (p - position);
-    public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
 }
 
 public sealed class RectTransform : Transform
@@ -289,8 +283,6 @@ public sealed class Canvas : Behaviour
 public sealed class Camera : Behaviour
 {
     public float fieldOfView { get; set; } = 60f;   // vertical, degrees
-    public float nearClipPlane { get; set; } = 0.3f;
-    public float farClipPlane { get; set; } = 1000f;
     public float aspect => (float)Screen.width / Screen.height;
     public static Camera main => Live.OfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
 
