@@ -17,10 +17,6 @@ internal sealed class Waypoint
     public Color Color;
     public string Name;
     public string Owner;
-    /// <summary>
-    /// The owner's platform id; 0 for my own.
-    /// </summary>
-    public ulong OwnerId;
 }
 
 /// Placing, removing, drawing and listing waypoints. They belong to one world, so a new world
@@ -411,7 +407,6 @@ internal static class WaypointSync
         bool fresh = false;
         foreach (Waypoint w in set)
         {
-            w.OwnerId = id;
             w.Owner = owner;
             w.Color = color;
             // A rename keeps the spot, so only a new spot counts as new.
