@@ -143,7 +143,7 @@ namespace HUDAddons
             Sounds.Init(gameObject);
             WaypointManager.Init();
 
-            // The Harmony id is the plugin GUID, so UnpatchSelf in OnDestroy removes only the
+            // The Harmony id is the plugin GUID, so UnpatchAll(PluginGuid) in OnDestroy removes only the
             // patches made under this id.
             _harmony = new Harmony(PluginGuid);
             _harmony.PatchAll();
