@@ -89,7 +89,7 @@ internal static class BossAlertHud
 
         float textX = diamondR.xMax + 18f * k;
         // The right margin also clears the stripe when the stripe sits on the right edge.
-        float textW = r.xMax - textX - (onLeft ? 16f : stripe + 16f) * k;
+        float textW = r.xMax - textX - (onLeft ? 16f * k : stripe + 16f * k);
         GUIStyle tag = MuckModsShared.Ob.HudText(true, Hud.Font(13), TextAnchor.MiddleLeft, FontStyle.Bold);
         GUIStyle big = MuckModsShared.Ob.HudText(true, Hud.Font(32), TextAnchor.MiddleLeft, FontStyle.Bold);
         GUIStyle minor = MuckModsShared.Ob.HudText(true, Hud.Font(15), TextAnchor.MiddleLeft);
