@@ -118,7 +118,7 @@ namespace HUDAddons
             GUILayout.EndVertical();
             GUILayout.EndHorizontal();
 
-            Ob.Line_();
+            Ob.Hairline();
             GUILayout.BeginHorizontal(GUILayout.Height(64f));
             GUILayout.Space(24f);
             GUILayout.BeginVertical();
@@ -276,11 +276,11 @@ namespace HUDAddons
     internal static class SettingsWindowPatches
     {
         /// <summary>
-        /// Priority 800 is Harmony's Priority.First, so this prefix runs before other prefixes.
+        /// Priority.First makes this prefix run before other prefixes.
         /// Escape first goes to the keybind hub, then closes this window. In both cases it returns
         /// false, so the game does not open its pause menu.
         /// </summary>
-        [HarmonyPatch(typeof(OtherInput), "Pause"), HarmonyPrefix, HarmonyPriority(800)]
+        [HarmonyPatch(typeof(OtherInput), "Pause"), HarmonyPrefix, HarmonyPriority(Priority.First)]
         private static bool PausePrefix()
         {
             if (MuckModsShared.KeybindHub.TryConsumeEscape()) return false;
@@ -291,14 +291,14 @@ namespace HUDAddons
         /// <summary>
         /// The hotbar is frozen while the settings, waypoint list or keybind window is open.
         /// </summary>
-        [HarmonyPatch(typeof(Hotbar), "Update"), HarmonyPrefix, HarmonyPriority(800)]
+        [HarmonyPatch(typeof(Hotbar), "Update"), HarmonyPrefix, HarmonyPriority(Priority.First)]
         private static bool HotbarUpdatePrefix() => !SettingsWindow.IsOpen && !WaypointManager.ListOpen && !MuckModsShared.KeybindHub.IsOpen;
 
         /// <summary>
         /// UpdateHotbar is skipped only when a window is open and the mouse wheel moved. Scrolling
         /// a window then does not change the selected slot, and all other hotbar updates still run.
         /// </summary>
-        [HarmonyPatch(typeof(Hotbar), "UpdateHotbar"), HarmonyPrefix, HarmonyPriority(800)]
+        [HarmonyPatch(typeof(Hotbar), "UpdateHotbar"), HarmonyPrefix, HarmonyPriority(Priority.First)]
         private static bool HotbarUpdateHotbarPrefix() => (!SettingsWindow.IsOpen && !WaypointManager.ListOpen && !MuckModsShared.KeybindHub.IsOpen) || !(Mathf.Abs(Input.mouseScrollDelta.y) > 0.001f);
 
         /// <summary>
