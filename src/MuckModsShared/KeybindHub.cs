@@ -250,7 +250,7 @@ namespace MuckModsShared
             Add(InputManager.map, "Muck: Map", usage);
             // Hotbar slots 1–7 are Alpha1..Alpha7.
             for (int i = 0; i < 7; i++)
-                Add((KeyCode)((int)KeyCode.Alpha1 + i), "Muck: Hotbar " + (i + 1), usage);
+                Add(KeyCode.Alpha1 + i, "Muck: Hotbar " + (i + 1), usage);
             Add(KeyCode.Escape, "Muck: Pause", usage);
             Add(KeyCode.Return, "Muck: Chat", usage);
             return usage;
@@ -456,7 +456,7 @@ namespace MuckModsShared
             GUILayout.EndHorizontal();
 
             // ---- footer ----
-            Ob.Line_();
+            Ob.Hairline();
             GUILayout.BeginHorizontal(GUILayout.Height(64));
             GUILayout.Space(24);
             GUILayout.BeginVertical();
@@ -585,7 +585,7 @@ namespace MuckModsShared
                 case KeyCode.BackQuote: return "`";
             }
             // Alpha0..Alpha9 display as the bare digit, e.g. Alpha3 gives "3".
-            if (k >= KeyCode.Alpha0 && k <= KeyCode.Alpha9) return ((int)(k - KeyCode.Alpha0)).ToString();
+            if (k >= KeyCode.Alpha0 && k <= KeyCode.Alpha9) return (k - KeyCode.Alpha0).ToString();
             return k.ToString().ToUpperInvariant();
         }
 
