@@ -111,7 +111,7 @@ internal static class WaypointManager
         // The nearest of my waypoints to the aim line wins the removal. Comparing cosines: the
         // larger the dot product, the smaller the angle.
         Waypoint target = null;
-        float best = (float)Math.Cos(RemoveAngle * Math.PI / 180.0);
+        float best = Mathf.Cos(RemoveAngle * Mathf.Deg2Rad);
         foreach (Waypoint w in Mine)
         {
             Vector3 to = w.Position - origin;
@@ -240,7 +240,7 @@ internal static class WaypointManager
             }
             GUILayout.Space(10f);
             GUILayout.Label(Hud.FormatDistance(Vector3.Distance(me, w.Position)), Ob.Muted, GUILayout.Width(64f), GUILayout.Height(36f));
-            if (GUILayout.Button("DELETE", Ob.Danger_, GUILayout.Width(90f), GUILayout.Height(36f)))
+            if (GUILayout.Button("DELETE", Ob.DangerButton, GUILayout.Width(90f), GUILayout.Height(36f)))
                 remove = i;
             GUILayout.EndHorizontal();
             GUILayout.Space(6f);
@@ -286,7 +286,7 @@ internal static class WaypointManager
         GUILayout.EndHorizontal();
         GUILayout.EndScrollView();
 
-        Ob.Line_();
+        Ob.Hairline();
         GUILayout.BeginHorizontal(GUILayout.Height(44f));
         GUILayout.Space(24f);
         GUILayout.Label($"{Plugin.WaypointPlaceKey.Value}: place where you aim (again on it to remove).  {Plugin.WaypointListKey.Value}: close.", Ob.Muted, GUILayout.Height(44f));

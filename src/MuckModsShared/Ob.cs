@@ -529,7 +529,7 @@ namespace MuckModsShared
 
         /// <summary>Destructive confirm: red-tinted fill, red border, red
         /// text; hover deepens the tint.</summary>
-        public static GUIStyle Danger_;
+        public static GUIStyle DangerButton;
 
         /// <summary>× close button: hover tints red.</summary>
         public static GUIStyle Close;
@@ -594,21 +594,21 @@ namespace MuckModsShared
                 border = new RectOffset(16, 16, 16, 16),
                 padding = new RectOffset(0, 0, 0, 0)
             };
-            Title = Text_(display, 24, FontStyle.Bold, Text);
-            Kicker = Text_(display, 11, FontStyle.Bold, Dim);
-            Section = Text_(display, 13, FontStyle.Bold, Gold);
+            Title = TextStyle(display, 24, FontStyle.Bold, Text);
+            Kicker = TextStyle(display, 11, FontStyle.Bold, Dim);
+            Section = TextStyle(display, 13, FontStyle.Bold, Gold);
             Section.padding = new RectOffset(2, 0, 10, 6);
 
-            Label = Text_(body, 14, FontStyle.Normal, Text);
-            LabelStrong = Text_(body, 15, FontStyle.Bold, Text);
-            Muted = Text_(body, 12, FontStyle.Normal, Dim);
+            Label = TextStyle(body, 14, FontStyle.Normal, Text);
+            LabelStrong = TextStyle(body, 15, FontStyle.Bold, Text);
+            Muted = TextStyle(body, 12, FontStyle.Normal, Dim);
             Muted.wordWrap = true;
-            Small = Text_(display, 11, FontStyle.Bold, Dim);
-            Value = Text_(display, 15, FontStyle.Bold, Gold);
+            Small = TextStyle(display, 11, FontStyle.Bold, Dim);
+            Value = TextStyle(display, 15, FontStyle.Bold, Gold);
             Value.alignment = TextAnchor.MiddleRight;
-            Warning = Text_(body, 12, FontStyle.Normal, DangerText);
+            Warning = TextStyle(body, 12, FontStyle.Normal, DangerText);
             Warning.wordWrap = true;
-            Status = Text_(body, 13, FontStyle.Bold, Teal);
+            Status = TextStyle(body, 13, FontStyle.Bold, Teal);
             Status.wordWrap = true;
 
             Button = Btn(display,
@@ -623,7 +623,7 @@ namespace MuckModsShared
             // The pressed state is a darker gold than Gold.
             Primary.active.background = Solid(new Color32(201, 149, 51, 255));
             // Destructive confirm: red-tinted border and text.
-            Danger_ = Btn(display,
+            DangerButton = Btn(display,
                 Outline(new Color(1f, 0.3f, 0.3f, 0.1f), Danger),
                 Outline(new Color(1f, 0.3f, 0.3f, 0.2f), Danger),
                 DangerText, Text);
@@ -758,7 +758,7 @@ namespace MuckModsShared
         /// <summary>
         /// Text styles have zero padding and clip, so callers control spacing.
         /// </summary>
-        static GUIStyle Text_(Font font, int size, FontStyle style, Color color)
+        static GUIStyle TextStyle(Font font, int size, FontStyle style, Color color)
         {
             return new GUIStyle
             {
@@ -834,12 +834,12 @@ namespace MuckModsShared
             GUILayout.EndVertical();
             GUILayout.Space(20);
             GUILayout.EndHorizontal();
-            Line_();
+            Hairline();
             return close;
         }
 
         /// <summary>Full-width steel-line hairline.</summary>
-        public static void Line_()
+        public static void Hairline()
         {
             GUI.DrawTexture(GUILayoutUtility.GetRect(1, 1, GUILayout.ExpandWidth(true), GUILayout.Height(1)), Solid(Line));
         }
