@@ -538,12 +538,12 @@ namespace HUDAddons
             GUIStyle distStyle = Ob.HudText(true, Mathf.Max(9, Mathf.RoundToInt(13f * scale)), TextAnchor.MiddleRight, FontStyle.Normal);
 
             string caps = Ob.Caps(name);
-            float caps_width = nameStyle.CalcSize(new GUIContent(caps)).x;
-            float sub_width = distStyle.CalcSize(new GUIContent(sub)).x;
+            float capsWidth = nameStyle.CalcSize(new GUIContent(caps)).x;
+            float subWidth = distStyle.CalcSize(new GUIContent(sub)).x;
             float pad = 10f * scale;
             // Name and distance share one row, left- and right-aligned, so the width leaves three
             // pads around and between them. It is never under 120 scaled px.
-            float width = Mathf.Max(caps_width + sub_width + pad * 3f, 120f * scale);
+            float width = Mathf.Max(capsWidth + subWidth + pad * 3f, 120f * scale);
             bool showHealth = !dead && hp >= 0f;
             float contentHeight = nameStyle.fontSize + pad * 1.1f + (showHealth ? 9f * scale : 0f);
             Rect band = new Rect(gui.x - width * 0.5f, glyph.y - 4f * scale - contentHeight, width, contentHeight);
