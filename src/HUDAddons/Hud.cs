@@ -21,7 +21,6 @@ namespace HUDAddons
         public static Texture2D Arrow;
         public static Texture2D Diamond;
         public static Texture2D Vignette;
-        public static Texture2D Skull;
         public static Texture2D Cross;
         public static Texture2D Warning;
 
@@ -290,9 +289,7 @@ namespace HUDAddons
             Arrow = MakeArrow(64);
             Diamond = MakeDiamond(48);
             Vignette = MakeVignette(256);
-            Skull = MakeCrossIcon(48);
-            // Skull and Cross are the same texture object.
-            Cross = Skull;
+            Cross = MakeCrossIcon(48);
             Warning = MakeWarning(64);
         }
 
