@@ -79,7 +79,7 @@ internal static class StationHud
 
     private static string Line(InventoryItem item) => item.name + " ×" + item.amount;
 
-    private static Color A(Color c, float alpha) => new(c.r, c.g, c.b, c.a * alpha);
+    private static Color Faded(Color c, float alpha) => new(c.r, c.g, c.b, c.a * alpha);
 
     /// <summary>
     /// Header (name left, percent or EMPTY right), the progress bar, then one row per entry with
@@ -118,9 +118,9 @@ internal static class StationHud
 
         Color fill = new(0.047f, 0.059f, 0.078f, 0.86f);
         Ob.Panel9(r, Ob.Chamfer(fill, 7), 9, alpha);
-        Ob.Tint(new Rect(gui.x - tip, r.yMax, tip * 2f, tip), Ob.TriangleDown(), A(fill, alpha));
+        Ob.Tint(new Rect(gui.x - tip, r.yMax, tip * 2f, tip), Ob.TriangleDown(), Faded(fill, alpha));
         // Accent rule along the top: ember for a furnace, teal for a cauldron.
-        Ob.Tint(new Rect(r.x + 8f * k, r.y, r.width - 16f * k, 2f * k), Hud.White, A(s.Accent, alpha));
+        Ob.Tint(new Rect(r.x + 8f * k, r.y, r.width - 16f * k, 2f * k), Hud.White, Faded(s.Accent, alpha));
 
         Rect head = new(r.x + pad, r.y + pad * 0.6f, r.width - pad * 2f, headH);
         Ob.Outlined(head, name, title, Ob.Text, alpha);
@@ -129,7 +129,7 @@ internal static class StationHud
 
         Rect bar = new(head.x, head.yMax + 2f * k, head.width, barH);
         Ob.Tint(bar, Hud.White, new Color(1f, 1f, 1f, 0.12f * alpha));
-        Ob.Tint(new Rect(bar.x, bar.y, bar.width * Mathf.Clamp01(s.Obj.progress), barH), Hud.White, A(s.Accent, alpha));
+        Ob.Tint(new Rect(bar.x, bar.y, bar.width * Mathf.Clamp01(s.Obj.progress), barH), Hud.White, Faded(s.Accent, alpha));
 
         float y = bar.yMax + 4f * k;
         for (int i = 0; i < shown; i++, y += rowH)
