@@ -218,7 +218,7 @@ public static class GUI
         Vector2 mouse = e?.mousePosition ?? default;
         var outer = (IMGUI.stack, IMGUI.offset, IMGUI.win, IMGUI.last);
         var w = new IMGUI.Win { id = id, rect = clientRect, mouse = mouse };
-        IMGUI.stack = new Stack<IMGUI.G>();
+        IMGUI.stack = new Stack<IMGUI.Group>();
         IMGUI.offset = new Vector2(outer.offset.x + clientRect.x, outer.offset.y + clientRect.y);
         IMGUI.win = w;
         if (e != null)
@@ -313,7 +313,7 @@ public static class GUILayout
 
     public static void Space(float pixels)
     {
-        IMGUI.G g = IMGUI.Top;
+        IMGUI.Group g = IMGUI.Top;
         if (g.h) g.cx += pixels; else g.cy += pixels;
     }
 
@@ -341,7 +341,7 @@ public static class GUILayout
             scrollPosition.y = Math.Clamp(scrollPosition.y + e.delta.y * 20f, 0f, Math.Max(0f, view.over));
             e.Use();
         }
-        IMGUI.G g = IMGUI.Begin(false, null, options);
+        IMGUI.Group g = IMGUI.Begin(false, null, options);
         if (g.fw < 0) { g.fw = g.w; g.wide = true; }
         g.scroll = id;
         g.vb = g.bottom;
@@ -353,7 +353,7 @@ public static class GUILayout
 
     public static void EndScrollView()
     {
-        IMGUI.G g = IMGUI.Top;
+        IMGUI.Group g = IMGUI.Top;
         if (g.scroll == 0) return;
         float content = g.cy - g.y;
         if (g.fh < 0) g.fh = Math.Max(0f, Math.Min(content, g.vb - g.oy));
@@ -376,7 +376,7 @@ internal static class IMGUI
     // width, bottom limit, cursor and content extents. A child that grows along the group (ExpandWidth or
     // a stretched control in a row, a scroll view in a column) leaves room for what followed it in the
     // previous event (tail); mark is the cursor right after that child.
-    internal sealed class G
+    internal sealed class Group
     {
         public bool h, wide, tall;
         public GUIStyle s;
@@ -386,7 +386,7 @@ internal static class IMGUI
 
     internal sealed class Win { public int id; public Rect rect; public Vector2 mouse; }
 
-    internal static Stack<G> stack = new();
+    internal static Stack<Group> stack = new();
     internal static Vector2 offset, dragMouse, dragPos;
     internal static Win win;
     internal static Rect last;
@@ -423,10 +423,10 @@ internal static class IMGUI
     // Groups left open at the end (the root, or ones the code didn't end) keep their tails too.
     internal static void Seal()
     {
-        foreach (G g in stack) Tail(g);
+        foreach (Group g in stack) Tail(g);
     }
 
-    static void Tail(G g)
+    static void Tail(Group g)
     {
         if (g.mark >= 0) tails[g.key] = (g.h ? g.cx : g.cy) - g.mark;
         else tails.Remove(g.key);
@@ -454,29 +454,29 @@ internal static class IMGUI
         GUI.color = GUI.contentColor = GUI.backgroundColor = Color.white;
         GUI.matrix = Matrix4x4.identity;
         GUI.enabled = true;
-        stack = new Stack<G>();
+        stack = new Stack<Group>();
         offset = default;
         win = null;
         last = default;
     }
 
-    internal static G Top => stack.Count > 0 ? stack.Peek() : Root(0f, 0f, Screen.width, Screen.height);
+    internal static Group Top => stack.Count > 0 ? stack.Peek() : Root(0f, 0f, Screen.width, Screen.height);
 
-    internal static G Root(float x, float y, float w, float bottom)
+    internal static Group Root(float x, float y, float w, float bottom)
     {
-        var g = new G { s = GUIStyle.none, ox = x, oy = y, x = x, y = y, cx = x, cy = y, w = w, bottom = bottom, key = ++ids };
+        var g = new Group { s = GUIStyle.none, ox = x, oy = y, x = x, y = y, cx = x, cy = y, w = w, bottom = bottom, key = ++ids };
         g.tail = tails.GetValueOrDefault(g.key);
         stack.Push(g);
         return g;
     }
 
-    static float Avail(G g) => g.h ? g.x + g.w - g.cx - (g.mark < 0 ? g.tail : 0f) : g.w;
-    static float Bottom(G g) => g.h ? g.bottom : g.bottom - (g.mark < 0 ? g.tail : 0f);
+    static float Avail(Group g) => g.h ? g.x + g.w - g.cx - (g.mark < 0 ? g.tail : 0f) : g.w;
+    static float Bottom(Group g) => g.h ? g.bottom : g.bottom - (g.mark < 0 ? g.tail : 0f);
 
     // Places a w x h rect (plus margins) at the cursor of the current group and advances it.
     internal static Rect Next(float w, float h, RectOffset m, bool wide = false, bool tall = false)
     {
-        G g = Top;
+        Group g = Top;
         Rect r;
         if (g.h)
         {
@@ -515,11 +515,11 @@ internal static class IMGUI
 
     // A control's rect: Width/Height options, else fixed sizes, else the content's size (or nw x nh when
     // there is no content). ExpandWidth (or stretch, for fields and sliders) takes the width available;
-    // word-wrapped text wraps to it. Both count as growing children (see G).
+    // word-wrapped text wraps to it. Both count as growing children (see Group).
     internal static Rect Layout(GUIContent c, GUIStyle s, GUILayoutOption[] options, float nw = 0f, float nh = 0f, bool stretch = false)
     {
         s ??= GUIStyle.none;
-        G g = Top;
+        Group g = Top;
         RectOffset m = s.margin;
         Opts o = Parse(options);
         float aw = Math.Max(0f, Avail(g) - m.horizontal);
@@ -532,17 +532,17 @@ internal static class IMGUI
         return Next(w, h, m, fill || (wrap && o.w < 0 && s.fixedWidth <= 0));
     }
 
-    internal static G Begin(bool horizontal, GUIStyle s, GUILayoutOption[] options)
+    internal static Group Begin(bool horizontal, GUIStyle s, GUILayoutOption[] options)
     {
         s ??= GUIStyle.none;
-        G p = Top;
+        Group p = Top;
         RectOffset m = s.margin, pad = s.padding;
         Opts o = Parse(options);
         float aw = Math.Max(0f, Avail(p) - m.horizontal);
         float fw = o.w >= 0 ? o.w : s.fixedWidth > 0 ? s.fixedWidth : o.ew == 1 ? aw : -1;
         float fh = o.h >= 0 ? o.h : s.fixedHeight > 0 ? s.fixedHeight : -1;
         float ox = (p.h ? p.cx : p.x) + m.left, oy = (p.h ? p.y : p.cy) + m.top;
-        var g = new G
+        var g = new Group
         {
             h = horizontal, s = s, ox = ox, oy = oy, fw = fw, fh = fh,
             x = ox + pad.left, y = oy + pad.top, w = (fw >= 0 ? fw : aw) - pad.horizontal,
@@ -560,7 +560,7 @@ internal static class IMGUI
     internal static Rect End(bool draw)
     {
         if (stack.Count < 2) return last;
-        G g = stack.Pop();
+        Group g = stack.Pop();
         RectOffset pad = g.s.padding;
         float w = g.fw >= 0 ? g.fw : (g.h ? g.cx - g.x : g.ew) + pad.horizontal;
         float h = g.fh >= 0 ? g.fh : (g.h ? g.eh : g.cy - g.y) + pad.vertical;
