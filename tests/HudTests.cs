@@ -1,4 +1,4 @@
-// The HUD widgets (issue 2, jobs 4-11): teammate markers, compass, vitals alert, revive prompt,
+// The HUD widgets: teammate markers, compass, vitals alert, revive prompt,
 // pickup feed, boss alert, ping/FPS and the boat & gems panel, driven through the loaded plug-in.
 using System.Linq;
 using HUDAddons;
